@@ -96,7 +96,7 @@ namespace System.Data.OracleClient
 
 		public OracleNumber GetOracleNumber(int i)
 		{
-			return new OracleNumber { IsNull = reader.IsDBNull(i), Value = reader.IsDBNull(i) ? 0 : reader.GetDecimal(i) };
+			return reader.IsDBNull(i) ? new OracleNumber { IsNull = true } : new OracleNumber { Value = reader.GetDecimal(i) };
 		}
 
 		public OracleDateTime GetOracleDateTime(int i)

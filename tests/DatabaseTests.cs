@@ -161,7 +161,7 @@ namespace PatSrch.Tests
 				PatSearch form = Open();
 				Find(form, last: "SMI");
 				Results(form).Items[0].Selected = true;
-				Click(form, "OK");
+				Assert.Empty(Ui.Answering(() => Click(form, "OK")));
 				Assert.Equal("90000001" + "00000000" + "00000000" + "SMITH".PadRight(30) + "JOHN".PadRight(30) + "M" + "19900305"
 					+ "ELM ST".PadRight(40) + "SPRINGFIELD".PadRight(30) + "19600102" + "00000000" + "20261201"
 					+ "19900305" + "19600102" + "20261201", Decript.decrypt(File.ReadAllText("skpats.txt").Trim(), KEY));
@@ -178,7 +178,7 @@ namespace PatSrch.Tests
 				PatSearch form = Open();
 				Find(form, last: "SMITHERS");
 				Results(form).Items[0].Selected = true;
-				Ui.Call(Results(form), typeof(Control), "OnDoubleClick", EventArgs.Empty);
+				Assert.Empty(Ui.Answering(() => Ui.Call(Results(form), typeof(Control), "OnDoubleClick", EventArgs.Empty)));
 				Assert.StartsWith("90000002" + "00000005" + "00000000" + "SMITHERS",
 					Decript.decrypt(File.ReadAllText("skpats.txt").Trim(), KEY));
 				Assert.Equal("4501 0 0", practice.NextMessage());

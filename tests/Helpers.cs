@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -23,7 +24,8 @@ namespace PatSrch.Tests
 		}
 
 		// Runs act while each message box it shows is answered, as a user would, by clicking the
-		// next of the answers (OK when none is left); returns the texts that the boxes showed.
+		// next of the answers (OK when none is left; the first button when the box lacks it);
+		// returns the texts that the boxes showed.
 		public static List<string> Answering(Action act, params string[] answers)
 		{
 			var shown = new List<string>();
@@ -38,9 +40,8 @@ namespace PatSrch.Tests
 					box.Tag = "answered";
 					shown.Add((string)Field(box, "msgbox_text"));
 					string answer = next.Count > 0 ? next.Dequeue() : "OK";
-					foreach (Button button in (Button[])Field(box, "buttons"))
-						if (button != null && button.Text == answer)
-							button.PerformClick();
+					Button[] buttons = ((Button[])Field(box, "buttons")).Where(button => button != null).ToArray();
+					(buttons.FirstOrDefault(button => button.Text == answer) ?? buttons[0]).PerformClick();
 					return;
 				}
 			};

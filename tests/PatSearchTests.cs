@@ -56,11 +56,11 @@ namespace PatSrch.Tests
 			{
 				using (var practice = new PracticeProgram("frendclass"))
 				{
-					form.SendMsgToPowerPractice(4501);
+					Assert.Empty(Ui.Answering(() => form.SendMsgToPowerPractice(4501)));
 					Assert.Equal("4501 0 0", practice.NextMessage());
 					using (var practice32 = new PracticeProgram())
 					{
-						form.SendMsgToPowerPractice(4503);
+						Assert.Empty(Ui.Answering(() => form.SendMsgToPowerPractice(4503)));
 						Assert.Equal("4503 0 0", practice32.NextMessage());
 					}
 				}
@@ -90,7 +90,7 @@ namespace PatSrch.Tests
 						(opened = form).Close();
 				};
 				timer.Start();
-				Ui.Call(null, typeof(PatSearch), "Main");
+				Assert.Empty(Ui.Answering(() => Ui.Call(null, typeof(PatSearch), "Main")));
 				Assert.NotNull(opened);
 			}
 		}
