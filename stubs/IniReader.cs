@@ -25,11 +25,12 @@ namespace Org.Mentalis.Files
 			foreach (string raw in File.ReadAllLines(path))
 			{
 				string line = raw.Trim();
+				int equals = line.IndexOf('=');
 				if (line.StartsWith("[") && line.EndsWith("]"))
 					current = line.Substring(1, line.Length - 2).Trim();
-				else if (string.Equals(current, Section, StringComparison.OrdinalIgnoreCase) && line.Contains("=")
-					&& string.Equals(line.Substring(0, line.IndexOf('=')).Trim(), key, StringComparison.OrdinalIgnoreCase))
-					return line.Substring(line.IndexOf('=') + 1).Trim();
+				else if (equals >= 0 && string.Equals(current, Section, StringComparison.OrdinalIgnoreCase)
+					&& string.Equals(line.Substring(0, equals).Trim(), key, StringComparison.OrdinalIgnoreCase))
+					return line.Substring(equals + 1).Trim();
 			}
 			return "";
 		}
