@@ -594,6 +594,11 @@ namespace PatSrch
 			{
 				MessageBox.Show("Invalid Date Range entered. From-Date must be less than To-Date", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
 			}
+			else if ((BirthYear.TextLength > 0) && !System.Text.RegularExpressions.Regex.IsMatch(BirthYear.Text.Trim(), "^[0-9]{4}$"))
+			{
+				// The Year is compared as text with four-digit dates, so it must have four digits.
+				MessageBox.Show("Invalid Year entered. Year must have four digits", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
+			}
 			else
 			{
 				OracleCommand command = myConnection.CreateCommand();
