@@ -7,45 +7,41 @@ namespace PatSrch
 	{
 		private static char[] rotate(char[] szKey_, int nLenKey_)
 		{
-			int num = nLenKey_;
-			char c = szKey_[num - 1];
-			int num2;
-			for (num2 = num - 1; num2 > 0; num2--)
+			char cLast = szKey_[nLenKey_ - 1];
+			int i;
+			for (i = nLenKey_ - 1; i > 0; i--)
 			{
-				szKey_[num2] = szKey_[num2 - 1];
+				szKey_[i] = szKey_[i - 1];
 			}
-			szKey_[num2] = c;
+			szKey_[i] = cLast;
 			return szKey_;
 		}
 
 		public static string decrypt(string szEncrypted_, string szKey_)
 		{
-			int length = szKey_.Length;
-			char[] array3 = new char[(int)((double)szEncrypted_.Length / 2.0)];
-			int length2 = (int)((double)szEncrypted_.Length / 2.0);
+			int nLenKey = szKey_.Length;
+			char[] szText = new char[szEncrypted_.Length / 2];
+			int nLenText = szEncrypted_.Length / 2;
 			int i = 0;
-			int num = 0;
-			while (i < length2)
+			int nPos = 0;
+			while (i < nLenText)
 			{
-				string s = szEncrypted_.ToString().Substring(num, 2);
-				int num2 = int.Parse(s, System.Globalization.NumberStyles.HexNumber);
-				array3[i] = (char)num2;
+				szText[i] = (char)int.Parse(szEncrypted_.Substring(nPos, 2), System.Globalization.NumberStyles.HexNumber);
 				i++;
-				num += 2;
+				nPos += 2;
 			}
-			char[] array4 = szKey_.ToCharArray();
+			char[] szKey = szKey_.ToCharArray();
 			i = 0;
-			while (i < length2)
+			while (i < nLenText)
 			{
-				int num2 = (int)(array4[i % length] ^ array3[i]);
-				array3[i] = (char)num2;
-				if (i > 0 && i % length == 0)
+				szText[i] = (char)(szKey[i % nLenKey] ^ szText[i]);
+				if (i > 0 && i % nLenKey == 0)
 				{
-					PatSrch.Decript.rotate(array4, length);
+					rotate(szKey, nLenKey);
 				}
 				i++;
 			}
-			return new string(array3);
+			return new string(szText);
 		}
 	}
 
@@ -53,42 +49,38 @@ namespace PatSrch
     {
         private static char[] rotate(char[] szKey_, int nLenKey_)
         {
-            int num = nLenKey_;
-            char c = szKey_[num - 1];
-            int num2;
-            for (num2 = num - 1; num2 > 0; num2--)
+            char cLast = szKey_[nLenKey_ - 1];
+            int i;
+            for (i = nLenKey_ - 1; i > 0; i--)
             {
-                szKey_[num2] = szKey_[num2 - 1];
+                szKey_[i] = szKey_[i - 1];
             }
-            szKey_[num2] = c;
+            szKey_[i] = cLast;
             return szKey_;
         }
 
         public static string encrypt(string szText_, string szKey_)
         {
-            int length = szText_.Length;
-            int length2 = szKey_.Length;
-            char[] array = szKey_.ToCharArray();
-            char[] array2 = new char[length + 1];
-            int num;
-            for (num = 0; num < length; num++)
+            int nLenText = szText_.Length;
+            int nLenKey = szKey_.Length;
+            char[] szKey = szKey_.ToCharArray();
+            char[] szEncrypted = new char[nLenText + 1];
+            int i;
+            for (i = 0; i < nLenText; i++)
             {
-                int num2 = (int)(array[num % length2] ^ szText_[num]);
-                array2[num] = (char)num2;
-                if (num > 0 && num % length2 == 0)
+                szEncrypted[i] = (char)(szKey[i % nLenKey] ^ szText_[i]);
+                if (i > 0 && i % nLenKey == 0)
                 {
-                    PatSrch.Encript.rotate(array, length2);
+                    rotate(szKey, nLenKey);
                 }
             }
-            array2[num] = "\0".ToCharArray()[0];
-            string text = "";
-            for (num = 0; num < length; num++)
+            szEncrypted[i] = '\0';
+            string szHex = "";
+            for (i = 0; i < nLenText; i++)
             {
-                int num2 = (int)array2[num];
-                string text2 = text;
-                text = text2 + num2.ToString("X").PadLeft(2, '0');
+                szHex = szHex + ((int)szEncrypted[i]).ToString("X").PadLeft(2, '0');
             }
-            return text;
+            return szHex;
         }
     }
 }
