@@ -515,7 +515,7 @@ namespace PatSrch
                 if (MessageBox.Show("KIDCOM connection may be offline - search Power Practice?", "", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                 {
                     WriteCriteriaToFile();
-                    SendMsgToPowerPractice((uint)WM_DBNORESPONSE);
+                    SendMsgToPowerPractice(WM_DBNORESPONSE);
 				}
 				Close();
 			}
@@ -858,7 +858,7 @@ namespace PatSrch
 								myReader.Close();
 							}
 							WriteCriteriaToFile();
-                            SendMsgToPowerPractice((uint)WM_DBNORESPONSE);
+                            SendMsgToPowerPractice(WM_DBNORESPONSE);
 							Close();
 						}
 					}
@@ -880,7 +880,7 @@ namespace PatSrch
 
 		private void DisplayError(string Error)
 		{
-			MessageBox.Show(Error.ToString(),"", MessageBoxButtons.OK);
+			MessageBox.Show(Error,"", MessageBoxButtons.OK);
 		}
 
 
@@ -1045,9 +1045,9 @@ namespace PatSrch
                                 // Dates are written as YYYYMMDD, e.g. 5 March 1990 becomes
                                 // "19900305". A null date becomes "00000000", so the field is
                                 // always eight characters for four-digit years.
-                                strHSCData = strHSCData + ( (int)oColData.Year ).ToString() 
-                                    + ( (int)oColData.Month ).ToString().PadLeft(2, '0')
-                                    + ( (int)oColData.Day ).ToString().PadLeft(2, '0');
+                                strHSCData = strHSCData + oColData.Year.ToString() 
+                                    + oColData.Month.ToString().PadLeft(2, '0')
+                                    + oColData.Day.ToString().PadLeft(2, '0');
                             }
                             else
                             {
@@ -1062,7 +1062,7 @@ namespace PatSrch
                     // receiver finds a complete record when it reacts.
                     WriteChosenPatientRecToFile(strHSCData);
 
-                    SendMsgToPowerPractice((uint)WM_PATSELECTED);
+                    SendMsgToPowerPractice(WM_PATSELECTED);
                 }
             }
             catch (Exception ex)
@@ -1109,8 +1109,8 @@ namespace PatSrch
             // month and day each followed by a NUL. For example, history number "123" becomes
             // "00000123\0", and 7 June 1985 becomes "1985\006\007\0". Names longer than 31
             // characters are not cut, so they would shift the later fields.
-            strHSCData = strHSCData + LastName.Text.ToString().Trim().PadRight(31, '\0');
-            strHSCData = strHSCData + FirstName.Text.ToString().Trim().PadRight(31, '\0');
+            strHSCData = strHSCData + LastName.Text.Trim().PadRight(31, '\0');
+            strHSCData = strHSCData + FirstName.Text.Trim().PadRight(31, '\0');
             if (Female.Checked == true)
             {
                 strHSCData = strHSCData + "F";
@@ -1123,7 +1123,7 @@ namespace PatSrch
             {
                 strHSCData = strHSCData + " ";
             }
-            strHSCData = strHSCData + HistoryNumber.Text.ToString().Trim().PadLeft(8,'0') + '\0';
+            strHSCData = strHSCData + HistoryNumber.Text.Trim().PadLeft(8,'0') + '\0';
             
             // Only the From date is written here. The To date and the Year box are not part of
             // this record.
@@ -1135,7 +1135,7 @@ namespace PatSrch
 
             }
 
-            ToInfoFile(strHSCData.ToString(), USERCRITERIA_FILE , 1);
+            ToInfoFile(strHSCData, USERCRITERIA_FILE , 1);
         }
 
         private void ResultsList_DoubleClick(object sender, System.EventArgs e)
