@@ -1014,9 +1014,7 @@ namespace PatSrch
                             // written as eight zeros ("00000000"), whatever the database holds.
                             if (strColName == "PDFNUM" || strAltColName == "PDFNUM" || i == 2)
                             {
-                                string strPDFNUM;
-                                strPDFNUM = string.Empty;
-                                strHSCData = strHSCData + strPDFNUM.PadLeft(8, '0');
+                                strHSCData = strHSCData + string.Empty.PadLeft(8, '0');
                             }
                             else
                             {
@@ -1030,9 +1028,7 @@ namespace PatSrch
                                 }
                                 else
                                 {
-                                    string strd;
-                                    strd = string.Empty;
-                                    strHSCData = strHSCData + strd.PadLeft(8, '0');
+                                    strHSCData = strHSCData + string.Empty.PadLeft(8, '0');
                                 }
                             }
                         }
@@ -1051,9 +1047,7 @@ namespace PatSrch
                             }
                             else
                             {
-                                string strd;
-                                strd = string.Empty;
-                                strHSCData = strHSCData + strd.PadLeft(8, '0');
+                                strHSCData = strHSCData + string.Empty.PadLeft(8, '0');
                             }
                         }
                       }
