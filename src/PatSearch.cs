@@ -827,7 +827,7 @@ namespace PatSrch
 							CurrentListViewItem.SubItems.Add(strTemp);
 							// The history number is zero-padded to eight digits. A trailing '*'
 							// marks a patient who has an old history number greater than zero.
-							strTemp = onHSCNum.ToString().Trim().PadLeft(8,'0');
+							strTemp = onHSCNum.ToString().Trim().PadLeft(HSCNUM_SIZE,'0');
 					
 							if ( (onOldHSCNum.IsNull == false) && ( onOldHSCNum.Value > 0 ) )
 							{
@@ -1117,7 +1117,7 @@ namespace PatSrch
             {
                 strHSCData = strHSCData + " ";
             }
-            strHSCData = strHSCData + HistoryNumber.Text.Trim().PadLeft(8,'0') + '\0';
+            strHSCData = strHSCData + HistoryNumber.Text.Trim().PadLeft(HSCNUM_SIZE,'0') + '\0';
             
             // Only the From date is written here. The To date and the Year box are not part of
             // this record.
