@@ -20,8 +20,8 @@ namespace PatSrch
 		public static string decrypt(string szEncrypted_, string szKey_)
 		{
 			int nLenKey = szKey_.Length;
-			char[] szText = new char[szEncrypted_.Length / 2];
 			int nLenText = szEncrypted_.Length / 2;
+			char[] szText = new char[nLenText];
 			int i = 0;
 			int nPos = 0;
 			while (i < nLenText)
